@@ -467,6 +467,19 @@ namespace BaseVolumeControl
         }
     }
 
+    /// <summary>
+    /// The headed groups of the settings window, in the order of Category.Groups.
+    /// </summary>
+    internal enum Group
+    {
+        Protection,
+        Travel,
+        Production,
+        FarmAndKitchen,
+        FireAndLight,
+        EverythingElse
+    }
+
     internal sealed class Category
     {
         public readonly string EnglishName;
