@@ -232,7 +232,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
 
-        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public Transform parent => parentTransform;
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -387,24 +387,18 @@ namespace UnityEngine
         public static float unscaledDeltaTime => deltaTime;
     }
 
-    /// <summary>Set by the host; keys pressed and the wheel last one frame.</summary>
+    /// <summary>Set by the host; a key press and the wheel last one frame.</summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 
         public static Vector2 mouseScrollDelta { get; set; }
         public static Vector2 mousePosition { get; set; }
 
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKey(KeyCode key) => held.Contains(key) || pressed.Contains(key);
+        /// <summary>The host presses one key at a time, so a key is held only on the frame it goes down.</summary>
+        public static bool GetKey(KeyCode key) => pressed.Contains(key);
         public static void PressKey(KeyCode key) => pressed.Add(key);
-
-        public static void HoldKey(KeyCode key, bool down)
-        {
-            if (down) held.Add(key);
-            else held.Remove(key);
-        }
 
         internal static void EndFrame()
         {
@@ -488,7 +482,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
     }
 
