@@ -210,21 +210,18 @@ public sealed class Game : IDisposable
             .Select(c => c.GetType().GetField(field)?.GetValue(c)).OfType<EffectList>().FirstOrDefault();
         if (list == null) return Say("No effect list " + field + " on " + building.name);
         GameObject[] created = list.Create(building.transform);
-        return () =>
-        {
-            foreach (ZSFX sfx in created.SelectMany(go => go.GetComponentsInChildren<ZSFX>(true)))
-                Print(sfx.GetComponentInParent<Piece>(true), sfx.name, "volume " + sfx.GetVolumeModifier(), sfx.GetComponent<AudioSource>());
-        };
+        return () => Array.ForEach(created, PrintSounds);
     }
 
     private GameObject Building(string prefab) => buildings.LastOrDefault(b => b.name == prefab + "(Clone)");
 
-    private static void PrintSounds(GameObject building)
+    /// <summary>The sounds on and under the object: a building, or what an effect list created in one.</summary>
+    private static void PrintSounds(GameObject scope)
     {
-        Piece piece = building.GetComponent<Piece>();
-        foreach (Windmill mill in building.GetComponentsInChildren<Windmill>(true))
+        Piece piece = scope.GetComponentInParent<Piece>(true);
+        foreach (Windmill mill in scope.GetComponentsInChildren<Windmill>(true))
             Print(piece, "Windmill", "m_maxVol " + mill.m_maxVol, mill.m_sfxLoops[0]);
-        foreach (ZSFX sfx in building.GetComponentsInChildren<ZSFX>(true))
+        foreach (ZSFX sfx in scope.GetComponentsInChildren<ZSFX>(true))
             Print(piece, sfx.name, "volume " + sfx.GetVolumeModifier(), sfx.GetComponent<AudioSource>());
     }
 
