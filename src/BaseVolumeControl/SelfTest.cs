@@ -35,8 +35,10 @@ namespace BaseVolumeControl
 
             DumpLocalization(log);
 
-            // The language is remembered before it is switched, so it can be restored at the end.
+            // The language and volume are remembered before they are changed, so they can be
+            // restored at the end.
             string playerLanguage = Localization.instance.GetSelectedLanguage();
+            int playerVolume = BaseVolumeControlPlugin.MasterVolume.Value;
             if (!string.IsNullOrEmpty(language))
                 Localization.instance.SetLanguage(language);
             // Without templates no window is built, but the screenshots are still taken.
@@ -76,8 +78,9 @@ namespace BaseVolumeControl
             log.LogInfo("SELFTEST screenshots saved");
             yield return new WaitForSeconds(2f);
 
-            // Restore the player's own language before quitting.
+            // Restore the player's own language and volume before quitting.
             Localization.instance.SetLanguage(playerLanguage);
+            BaseVolumeControlPlugin.MasterVolume.Value = playerVolume;
             Application.Quit();
         }
 
