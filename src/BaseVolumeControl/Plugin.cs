@@ -19,9 +19,9 @@ namespace BaseVolumeControl
         public const string Name = "Base Volume Control";
         public const string Version = "1.2.0";
 
-        internal static BepInEx.Configuration.ConfigEntry<bool> ModEnabled;
-        internal static BepInEx.Configuration.ConfigEntry<int> MasterVolume;
-        internal static BepInEx.Configuration.ConfigEntry<KeyboardShortcut> MuteKey;
+        internal static ConfigEntry<bool> ModEnabled;
+        internal static ConfigEntry<int> MasterVolume;
+        internal static ConfigEntry<KeyboardShortcut> MuteKey;
 
         internal static BaseVolumeControlPlugin Instance;
         internal static BepInEx.Logging.ManualLogSource Log;
@@ -89,7 +89,7 @@ namespace BaseVolumeControl
                 var property = AccessTools.Property(typeof(ConfigFile), "OrphanedEntries");
                 // If the property does not exist, this is null and nothing is cleared.
                 var orphans = property?.GetValue(Config)
-                    as System.Collections.IDictionary;
+                    as IDictionary;
                 orphans?.Clear();
             }
             catch (Exception e)
@@ -653,7 +653,7 @@ namespace BaseVolumeControl
                 return category;
 
             // The first matching component wins, so the order of byComponent matters.
-            foreach ((System.Type type, Category c) in byComponent)
+            foreach ((Type type, Category c) in byComponent)
             {
                 if (building.GetComponent(type) != null)
                     return c;
@@ -662,7 +662,7 @@ namespace BaseVolumeControl
             return Other;
         }
 
-        private static readonly (System.Type type, Category c)[] byComponent =
+        private static readonly (Type type, Category c)[] byComponent =
         {
             (typeof(ShieldGenerator), ShieldHum),
             (typeof(TeleportWorld), Portals),
